@@ -44,7 +44,7 @@ namespace SYBEVAN.FaceReplacement.Plugin
 
         private static Texture2D LoadTexture(string fileName)
         {
-            string path = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "FaceReplacement\\" + fileName);
+            string path = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "FaceReplacement", fileName);
             // A missing file gives null, so that image becomes null on the material.
             if (!File.Exists(path)) return null;
             try
