@@ -55,7 +55,6 @@ namespace SYBEVAN.FaceReplacement.Patcher
                 TypeDefinition td = assembly.MainModule.GetType("RagdollMenu");
                 MethodDefinition md = td.Methods.First(meth => meth.Name == methodName);
                 if (md == null) return;
-                Instruction ldarg1 = md.Body.Instructions.First();
                 ILProcessor ilp = md.Body.GetILProcessor();
 
                 string loc = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "SYBEVAN.FaceReplacement.Plugin.dll");
